@@ -41,7 +41,7 @@ namespace BelvaDor
       // Both the connection check and every feature and notice lookup use this one address.
       get
       {
-        return @"https://updates.example/download";
+        return Settings.GetString("DownloadUrl", @"https://updates.example/download");
       }
     }
 

@@ -2,7 +2,6 @@ using System;
 using Rhino;
 using Rhino.Commands;
 using Rhino.PlugIns;
-using Norviren.net.RhinoAPI;
 using Norviren.net.Installer;
 using System.Windows;
 
@@ -25,12 +24,11 @@ namespace BelvaDor
     public override string EnglishName { get { return @"MIBERIO_ResetToolbars"; } }
 
     /// <summary>
-    /// Reading RemoveRuis does not set it, so the removal on exit happens only if an install
-    /// already requested it.
+    /// Sets the plug-in's RemoveRuis flag, so the toolbar files are removed on the next exit.
     /// </summary>
     protected override Result RunCommand(RhinoDoc doc, RunMode mode)
     {
-      Settings.GetBool("RemoveRuis", true);
+      BelvaDorPlugIn.Instance.Settings.SetBool("RemoveRuis", true);
 
       // Changes take effect only once Rhino closes, so the user is asked to close every instance.
       MessageBox.Show("Please close all Rhinoceros instances to apply the changes.");

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Rhino;
 using Rhino.Commands;
 using Norviren.net.Installer.Helpers;
-using Norviren.net.RhinoAPI;
 using Norviren.net.HASP;
 using System.Windows;
 
