@@ -11,6 +11,7 @@ static class Program
     static void Main(string[] args)
     {
         var ui = new WindowsFormsSynchronizationContext();
+        SynchronizationContext.SetSynchronizationContext(ui);
         HostUtils.LoadPlugIn(args[0]);
         var reader = new Thread(() =>
         {

@@ -20,7 +20,7 @@ static class Program
         {
             var context = listener.GetContext();
             var path = Path.Combine(root, context.Request.Url.LocalPath.Substring("/download".Length).TrimStart('/'));
-            var body = Directory.Exists(path) ? Encoding.UTF8.GetBytes(string.Join("\n", Directory.GetFiles(path).Select(Path.GetFileName)))
+            var body = Directory.Exists(path) ? Encoding.UTF8.GetBytes(string.Join("\n", Directory.GetFiles(path).Select(Path.GetFileName).OrderBy(f => f)))
                 : File.Exists(path) ? File.ReadAllBytes(path) : null;
             if (body == null)
                 context.Response.StatusCode = 404;

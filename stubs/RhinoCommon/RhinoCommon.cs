@@ -6,6 +6,8 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Security.Cryptography;
+using System.Text;
 using System.Windows.Forms;
 
 namespace Rhino
@@ -98,7 +100,7 @@ namespace Rhino.PlugIns
 
         public Assembly Assembly => GetType().Assembly;
         public string Version => Assembly.GetName().Version.ToString();
-        public Guid Id => GetType().GUID;
+        public Guid Id => new Guid(MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(GetType().FullName)));
         public virtual PlugInLoadTime LoadTime => PlugInLoadTime.WhenNeeded;
         public PersistentSettings Settings => _settings ?? (_settings = new PersistentSettings(SettingsFile));
 
