@@ -45,6 +45,28 @@ namespace Tests
         }
 
         [Fact]
+        public void CheckUpdatesStopsAtTheLicenceCheck()
+        {
+            Settings.SetString("DownloadUrl", Host.Url);
+            Assert.Contains("Missing Sentinel environment.", Host.Capture(() => HostUtils.RunCommand("MIBERIO_CheckUpdates")));
+            Assert.False(InstHelper.InstallationOnGoing());
+        }
+
+        [Fact]
+        public void ExitRemovesTheToolbarsOnceAsked()
+        {
+            MIBERIOInstallHelper.InstallFeature(Host.Zip(Host.NewFolder(), "F78_1.0.0.zip", "Tool78.rhp"));
+            var ui = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "McNeel", "Rhinoceros", "6.0", "UI", "Plug-ins");
+            Directory.CreateDirectory(ui);
+            File.WriteAllText(Path.Combine(ui, "Tool78.rui"), "");
+            Settings.SetBool("RemoveRuis", true);
+            // Exit ends the message loop that it runs in, as it ends the host's.
+            Host.OnUiThread(Rhino.RhinoApp.Exit, () => false);
+            Assert.False(File.Exists(Path.Combine(ui, "Tool78.rui")));
+            Assert.False(Settings.GetBool("RemoveRuis", true));
+        }
+
+        [Fact]
         public void NorvirenHelpStartsTheBrowser()
         {
             // Under Mono a program's process is named after mono: it is found by its command line.

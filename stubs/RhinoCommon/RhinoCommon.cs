@@ -173,6 +173,13 @@ namespace Rhino.Runtime
 
         public static PlugIn LoadPlugIn(string path)
         {
+            // As Rhino does, a plug-in's own libraries are found in its folder.
+            var folder = Path.GetDirectoryName(Path.GetFullPath(path));
+            AppDomain.CurrentDomain.AssemblyResolve += (s, e) =>
+            {
+                var file = Path.Combine(folder, new AssemblyName(e.Name).Name + ".dll");
+                return File.Exists(file) ? Assembly.LoadFrom(file) : null;
+            };
             var types = Assembly.LoadFrom(path).GetTypes().Where(t => !t.IsAbstract).ToList();
             var plugIn = (PlugIn)Activator.CreateInstance(types.Single(t => typeof(PlugIn).IsAssignableFrom(t)));
             foreach (var command in types.Where(t => typeof(Command).IsAssignableFrom(t)).Select(t => (Command)Activator.CreateInstance(t)))
