@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Linq;
 using Norviren.net.HASP;
 using Norviren.net.Installer;
@@ -51,19 +49,6 @@ namespace Tests
             Assert.Equal(new[] { "F12 2.1.0", "F15 1.0.0" }, features.Select(f => $"F{f.Id} {f.Version}"));
             Assert.True(MIBERIOInstallHelper.HasConnection(Host.Url));
             Assert.False(MIBERIOInstallHelper.HasConnection($"http://127.0.0.1:{Host.FreePort()}/download"));
-        }
-
-        [Fact]
-        public void RemoveRuiFilesRemovesOnlyTheFeaturesToolbars()
-        {
-            MIBERIOInstallHelper.InstallFeature(Host.Zip(Host.NewFolder(), "F77_1.0.0.zip", "Tool77.rhp"));
-            var ui = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "McNeel", "Rhinoceros", "99.0", "UI", "Plug-ins");
-            Directory.CreateDirectory(ui);
-            File.WriteAllText(Path.Combine(ui, "Tool77.rui"), "");
-            File.WriteAllText(Path.Combine(ui, "Other.rui"), "");
-            InstHelper.RemoveRuiFiles(99);
-            Assert.Equal(new[] { "Other.rui" }, Directory.GetFiles(ui).Select(Path.GetFileName));
-            Directory.Delete(Path.GetDirectoryName(Path.GetDirectoryName(ui)), true);
         }
     }
 }

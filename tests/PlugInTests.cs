@@ -53,17 +53,20 @@ namespace Tests
         }
 
         [Fact]
-        public void ExitRemovesTheToolbarsOnceAsked()
+        public void ExitRemovesTheFeaturesToolbarsOnceAsked()
         {
             MIBERIOInstallHelper.InstallFeature(Host.Zip(Host.NewFolder(), "F78_1.0.0.zip", "Tool78.rhp"));
             var ui = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "McNeel", "Rhinoceros", "6.0", "UI", "Plug-ins");
             Directory.CreateDirectory(ui);
             File.WriteAllText(Path.Combine(ui, "Tool78.rui"), "");
+            File.WriteAllText(Path.Combine(ui, "Other78.rui"), "");
             Settings.SetBool("RemoveRuis", true);
             // Exit ends the message loop that it runs in, as it ends the host's.
             Host.OnUiThread(Rhino.RhinoApp.Exit, () => false);
             Assert.False(File.Exists(Path.Combine(ui, "Tool78.rui")));
+            Assert.True(File.Exists(Path.Combine(ui, "Other78.rui")));
             Assert.False(Settings.GetBool("RemoveRuis", true));
+            File.Delete(Path.Combine(ui, "Other78.rui"));
         }
 
         [Fact]
