@@ -37,7 +37,7 @@ namespace Tests
             Settings.SetString("DownloadUrl", $"http://127.0.0.1:{Host.FreePort()}/download");
             Settings.SetDate("licenseInfo", DateTime.MinValue);
             var output = Host.Capture(HostUtils.RaiseIdle);
-            Assert.Contains("Installing Rhinoscript", output);
+            Assert.Contains("MIBERIO_ScriptManager.rvb", output);
             // The licence popup runs on a worker thread and stamps its date once done.
             for (int i = 0; i < 100 && Settings.GetDate("licenseInfo", DateTime.MinValue) == DateTime.MinValue; i++)
                 Thread.Sleep(50);
