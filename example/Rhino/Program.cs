@@ -17,8 +17,7 @@ static class Program
         {
             string line;
             while ((line = Console.ReadLine()) != null && line.Trim() != "Exit")
-                if (line.Trim().Length > 0)
-                    ui.Send(_ => HostUtils.RunCommand(line.Trim()), null);
+                ui.Send(_ => HostUtils.RunCommand(line), null);
             ui.Post(_ => RhinoApp.Exit(), null);
         }) { IsBackground = true };
         // Commands are read only after the first Idle, so the startup check runs before them.

@@ -29,8 +29,8 @@ namespace Rhino
         public static bool RunScript(string script, bool echo)
         {
             Console.WriteLine(script);
-            foreach (var line in script.Split('\n').Where(l => l.Trim().Length > 0))
-                Runtime.HostUtils.RunCommand(line.Trim().Split(' ')[0]);
+            foreach (var line in script.Split('\n'))
+                Runtime.HostUtils.RunCommand(line);
             return true;
         }
 
@@ -128,7 +128,7 @@ namespace Rhino.PlugIns
 
 namespace Rhino.Commands
 {
-    public enum Result { Success, Cancel, Failure }
+    public enum Result { Success, Cancel, Nothing, Failure }
 
     public enum RunMode { Interactive, Scripted }
 
@@ -191,9 +191,12 @@ namespace Rhino.Runtime
 
         public static void RaiseIdle() => RhinoApp.RaiseIdle();
 
-        /// <summary>Runs a command by name, without Rhino's "_" and "-" prefixes.</summary>
-        public static Result RunCommand(string name)
+        /// <summary>Runs a command line's command, its first word, without Rhino's "_" and "-" prefixes.</summary>
+        public static Result RunCommand(string line)
         {
+            var name = line.Trim().Split(' ')[0];
+            if (name.Length == 0)
+                return Result.Nothing;
             if (_commands.TryGetValue(name.TrimStart('_', '-'), out Command command))
                 return command.Run();
             Console.WriteLine("Unknown command: " + name);

@@ -19,8 +19,9 @@ namespace Norviren.net.Installer
     /// </summary>
     public static class MIBERIOInstallHelper
     {
-        private static readonly Regex FeatureName = new Regex(@"^F(\d+)_(\d+(?:\.\d+)+)\.zip$", RegexOptions.IgnoreCase);
-        private static readonly Regex NoticeName = new Regex(@"^F(\d+)_(\d+(?:\.\d+)+)\.txt$", RegexOptions.IgnoreCase);
+        private const string NameRule = @"^F(\d+)_(\d+(?:\.\d+)+)\.";
+        private static readonly Regex FeatureName = new Regex(NameRule + "zip$", RegexOptions.IgnoreCase);
+        private static readonly Regex NoticeName = new Regex(NameRule + "txt$", RegexOptions.IgnoreCase);
         private static string _url;
         private static bool _plugin;
         private static InstallWindow _window;
@@ -85,10 +86,13 @@ namespace Norviren.net.Installer
 
         public static List<MIBERIOExtFeature> GetFeatures(string url, int rhinoVersion)
         {
-            return List($"{url}/{rhinoVersion}/").Where(CheckName).Select((file, i) =>
+            return List($"{url}/{rhinoVersion}/").Select(f => FeatureName.Match(f)).Where(m => m.Success).Select((m, i) => new MIBERIOExtFeature
             {
-                var m = FeatureName.Match(file);
-                return new MIBERIOExtFeature { Id = int.Parse(m.Groups[1].Value), FeatureId = i + 1, Name = $"F{m.Groups[1].Value}", Version = m.Groups[2].Value, FileName = file };
+                Id = int.Parse(m.Groups[1].Value),
+                FeatureId = i + 1,
+                Name = $"F{m.Groups[1].Value}",
+                Version = m.Groups[2].Value,
+                FileName = m.Value
             }).ToList();
         }
 
@@ -150,11 +154,12 @@ namespace Norviren.net.Installer
         public static void InstallFeature(string path)
         {
             var m = FeatureName.Match(Path.GetFileName(path));
-            var dir = Path.GetDirectoryName(LocalVersionFile(int.Parse(m.Groups[1].Value)));
+            var versionFile = LocalVersionFile(int.Parse(m.Groups[1].Value));
+            var dir = Path.GetDirectoryName(versionFile);
             if (Directory.Exists(dir))
                 Directory.Delete(dir, true);
             ZipFile.ExtractToDirectory(path, dir);
-            File.WriteAllText(Path.Combine(dir, "version.txt"), m.Groups[2].Value);
+            File.WriteAllText(versionFile, m.Groups[2].Value);
         }
 
         /// <summary>
