@@ -29,6 +29,8 @@ namespace Tests
             var system = Directory.CreateDirectory(Path.Combine(rhino, "System")).FullName;
             using (var key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64).CreateSubKey(Key))
                 key.SetValue("InstallPath", rhino);
+            // Uninstall removes the library from this folder too, where the other tests load it.
+            var hasp = File.ReadAllBytes(Path.Combine(Own, "HaspKey.dll"));
             try
             {
                 CommitAndUninstall(() =>
@@ -44,6 +46,7 @@ namespace Tests
             }
             finally
             {
+                File.WriteAllBytes(Path.Combine(Own, "HaspKey.dll"), hasp);
                 Registry.LocalMachine.DeleteSubKeyTree(@"Software\McNeel");
             }
         }

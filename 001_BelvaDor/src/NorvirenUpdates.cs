@@ -7,10 +7,11 @@ namespace BelvaDor
   {
     public NorvirenUpdates()
     {
+      Instance = this;
     }
 
     ///<summary>The only instance of the NorvirenUpdates command.</summary>
-    public static NorvirenUpdates Instance { get; }
+    public static NorvirenUpdates Instance { get; private set; }
 
     public override string EnglishName => "NorvirenUpdates";
 
@@ -27,6 +28,7 @@ namespace BelvaDor
       }
       _Install = new Forms.SmartForm();
       _Install.ShowDialog();
+      _Install.Dispose();
       _Install = null;
       return Result.Success;
     }

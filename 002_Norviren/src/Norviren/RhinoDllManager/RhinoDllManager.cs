@@ -42,6 +42,7 @@ namespace Norviren.RhinoDllManager
             base.Uninstall(savedState);
             string rhinoSystemPath = GetRhino6x64Path();
             string firefoxDllFolder = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Firefox64");
+            string destDllFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
             // When no Rhino 6 path is found in the registry, nothing is deleted, including the
             // Firefox64 files.
@@ -65,6 +66,12 @@ namespace Norviren.RhinoDllManager
                                 if (File.Exists(file))
                                 {
                                     File.Delete(file);
+                                }
+
+                                string destFile = Path.Combine(destDllFolder, filename);
+                                if (File.Exists(destFile))
+                                {
+                                    File.Delete(destFile);
                                 }
                             }
                             if (resource.Contains(".Firefox64"))
@@ -111,7 +118,7 @@ namespace Norviren.RhinoDllManager
                         try
                         {
                             // Every resource is read, even one matching neither prefix; a read
-                            // failure skips that resource through the catch below.
+                            // failure aborts the commit through the catch below.
                             byte[] bytes = GetResource(resource, assembly);
                             // Libraries under ".Dlls" are written both to Rhino's System folder
                             // and to this assembly's own folder.
@@ -120,7 +127,7 @@ namespace Norviren.RhinoDllManager
                                 string filename = resource.Replace("Norviren.RhinoDllManager.Dlls.", "");
                                 string file = Path.Combine(rhinoSystemPath, filename);
                                 // If the old file cannot be deleted, for example because it is in
-                                // use, the catch skips this resource and the old copy stays.
+                                // use, the catch below aborts the commit with the resource's name.
                                 if (File.Exists(file))
                                 {
                                     File.Delete(file);
@@ -145,8 +152,9 @@ namespace Norviren.RhinoDllManager
                                 File.WriteAllBytes(file, bytes);
                             }
                         }
-                        catch
+                        catch (Exception ex)
                         {
+                            throw new Exception(string.Format("Commit: {0} {1}", resource, ex.Message));
                         }
                     }
                 }
@@ -196,28 +204,29 @@ namespace Norviren.RhinoDllManager
         private static string SearchSpecificRegKey(string keyName)
         {
             // Registry64 reads the 64-bit view even when the installer runs as a 32-bit process.
-            var key = Microsoft.Win32.RegistryKey
+            using (var baseKey = Microsoft.Win32.RegistryKey
                 .OpenBaseKey(
                     Microsoft.Win32.RegistryHive.LocalMachine,
-                    Microsoft.Win32.RegistryView.Registry64)
-                .OpenSubKey(keyName);
-
-            if (key != null)
+                    Microsoft.Win32.RegistryView.Registry64))
+            using (var key = baseKey.OpenSubKey(keyName))
             {
-                // InstallPath takes precedence and gets "System" appended; executable.x64 is
-                // returned exactly as stored.
-                var value = key.GetValue("InstallPath") as string;
-
-                if (!string.IsNullOrEmpty(value))
+                if (key != null)
                 {
-                    return Path.Combine(value, "System");
-                }
+                    // InstallPath takes precedence and gets "System" appended; executable.x64 is
+                    // returned exactly as stored.
+                    var value = key.GetValue("InstallPath") as string;
 
-                value = key.GetValue("executable.x64") as string;
+                    if (!string.IsNullOrEmpty(value))
+                    {
+                        return Path.Combine(value, "System");
+                    }
 
-                if (!string.IsNullOrEmpty(value))
-                {
-                    return value;
+                    value = key.GetValue("executable.x64") as string;
+
+                    if (!string.IsNullOrEmpty(value))
+                    {
+                        return value;
+                    }
                 }
             }
 
