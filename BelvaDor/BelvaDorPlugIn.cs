@@ -84,7 +84,7 @@ namespace BelvaDor
         {
           try
           {
-            System.Reflection.Assembly.LoadFrom(assemblyFile);
+            Assembly.LoadFrom(assemblyFile);
           }
           catch (Exception ex)
           {
@@ -281,7 +281,7 @@ namespace BelvaDor
             dstFolder = dlgFolder.SelectedPath;
             Settings.SetString("LastUpdateFolder", dstFolder);
             // Only top-level files named F*.zip count as updates.
-            var _files = Directory.GetFiles(dstFolder, $"F*.zip", SearchOption.TopDirectoryOnly);
+            var _files = Directory.GetFiles(dstFolder, "F*.zip", SearchOption.TopDirectoryOnly);
             if(_files.Length > 0)
             {
               // HOT upgrade
@@ -353,7 +353,7 @@ namespace BelvaDor
     /// </summary>
     /// <param name="features">List of the features to update</param>
     /// <returns>True => update required</returns>
-    internal bool CheckUpdates(out List<int> features, bool ForceCheck = false, bool InstallEnvironement = false)
+    internal bool CheckUpdates(out List<int> features, bool ForceCheck = false, bool InstallEnvironment = false)
     {
       // Starts non-null so the notice check in finally can run even if reading the key throws.
       var id = new Norviren.net.Installer.Helpers.MIBERIOInstallFeatureCollection();
@@ -368,9 +368,9 @@ namespace BelvaDor
           if (!Norviren.net.Installer.MIBERIOInstallHelper.HasConnection(_CURRENT_URL))
             return false;
           Norviren.net.Installer.MIBERIOInstallHelper.SetPlugin(false);
-          // InstallEnvironement lets the check continue without a Sentinel environment, but the
+          // InstallEnvironment lets the check continue without a Sentinel environment, but the
           // HASP DLL is still required.
-          if (!Norviren.net.Installer.MIBERIOInstallHelper.SentinelEnvironment && !(InstallEnvironement))
+          if (!Norviren.net.Installer.MIBERIOInstallHelper.SentinelEnvironment && !InstallEnvironment)
             // The Sentinel Environment is not valid, cannot continue updating
           { Rhino.RhinoApp.WriteLine("Missing Sentinel environment."); return false; }
           if (!Norviren.net.Installer.MIBERIOInstallHelper.Dll4HaspInstalled)

@@ -2,7 +2,6 @@ using System.IO;
 using System.Windows.Forms;
 using Rhino;
 using Rhino.Commands;
-using COMMON = Norviren.net.Installer;
 
 namespace BelvaDor
 {
@@ -31,7 +30,7 @@ namespace BelvaDor
       // the executable is missing, and the command still reports success.
       Directory.SetCurrentDirectory(_Path2Library);
       string _appName = Path.Combine(_Path2Library,
-            $"NorvirenBrowser.exe");
+            "NorvirenBrowser.exe");
       if (File.Exists(_appName))
         System.Diagnostics.Process.Start(_appName);
 

@@ -109,7 +109,7 @@ namespace Norviren.RhinoDllManager
 
             if (Directory.Exists(rhinoSystemPath))
             {
-                System.Reflection.Assembly assembly = Assembly.GetAssembly(typeof(RhinoDllManager));
+                Assembly assembly = Assembly.GetAssembly(typeof(RhinoDllManager));
 
                 if (assembly != null)
                 {
@@ -182,7 +182,7 @@ namespace Norviren.RhinoDllManager
         /// </summary>
         public static string McNeelRegistryRoot
         {
-            get { return string.Format(@"Software\McNeel"); }
+            get { return @"Software\McNeel"; }
         }
 
         /// <summary>
@@ -265,20 +265,20 @@ namespace Norviren.RhinoDllManager
         /// <summary>
         /// Get a resource from the assembly
         /// </summary>
-        private static byte[] GetResource(string resourceName, System.Reflection.Assembly Caller = null)
+        private static byte[] GetResource(string resourceName, Assembly Caller = null)
         {
             // Without Caller, the executing assembly is searched. Any failure is rethrown as a
             // plain Exception prefixed "GetResource".
             try
             {
-                System.Reflection.Assembly assembly = Caller;
+                Assembly assembly = Caller;
                 if (assembly == null)
                 {
                     assembly = Assembly.GetExecutingAssembly();
                 }
-                //get the embedded embeddedResource files
+                //get the embedded resource
                 Stream embeddedResource = assembly.GetManifestResourceStream(resourceName);
-                //throw error if the embeddedResource was not found
+                //throw error if the resource was not found
                 if (embeddedResource == null)
                 {
                     throw new Exception(string.Format("{0} not found.", resourceName));
@@ -290,7 +290,7 @@ namespace Norviren.RhinoDllManager
                     // The cast to int limits a resource to int.MaxValue bytes.
                     result = reader.ReadBytes((int)embeddedResource.Length);
                 }
-                //return the embeddedResource as bytes
+                //return the resource as bytes
                 return result;
             }
             catch (Exception ex)
